@@ -153,7 +153,8 @@ namespace EvvoMex.Sap
     internal void Close()
     {
       this.CloseConnection();
-      Marshal.FinalReleaseComObject(this.m_SapSys);
+      if (Marshal.IsComObject(this.m_SapSys))
+        Marshal.FinalReleaseComObject(this.m_SapSys);
       this.m_SapSys = null;
     }
 

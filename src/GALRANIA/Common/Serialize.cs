@@ -33,6 +33,85 @@ namespace GALRANIA.Common
     }
 
     /// <summary>
+    /// Writes settings as length-prefixed text values, in the format that Deserializer reads.
+    /// </summary>
+    public class Serializer : IDisposable
+    {
+        private static readonly byte[] Separator = { (byte)'\r', (byte)'\n' };
+
+        private readonly BinaryWriter m_Writer;
+
+        internal Serializer(Stream stream)
+        {
+            m_Writer = new BinaryWriter(stream);
+        }
+
+        ~Serializer()
+        {
+            Dispose(false);
+        }
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (null != m_Writer)
+            {
+                // Closing the BinaryWriter flushes it and closes the underlying stream.
+                m_Writer.Close();
+            }
+        }
+
+        #endregion IDisposable Members
+
+        /// <summary>
+        /// Writes the decimal length digits, a comma, the UTF-8 bytes, then two separator bytes.
+        /// </summary>
+        internal void Write(string value)
+        {
+            byte[] data = Encoding.UTF8.GetBytes(value);
+            m_Writer.Write(Encoding.UTF8.GetBytes(data.Length.ToString(CultureInfo.InvariantCulture) + ","));
+            m_Writer.Write(data);
+            m_Writer.Write(Separator);
+        }
+
+        internal void Write(bool value)
+        {
+            Write(value.ToString(CultureInfo.InvariantCulture));
+        }
+
+        internal void Write(int value)
+        {
+            Write(value.ToString(CultureInfo.InvariantCulture));
+        }
+
+        internal void Write(DateTime value)
+        {
+            Write(value.ToString(CultureInfo.InvariantCulture));
+        }
+
+        internal void Write(Guid value)
+        {
+            Write(value.ToString());
+        }
+
+        /// <summary>
+        /// Password version 1: Base64 over UTF-8, as ReadPassword reads it.
+        /// </summary>
+        internal void WritePassword(string value)
+        {
+            Write(1);
+            Write(Convert.ToBase64String(Encoding.UTF8.GetBytes(value)));
+        }
+    }
+
+    /// <summary>
     /// Reads settings written as length-prefixed text values.
     /// </summary>
     public class Deserializer : IDisposable
