@@ -54,7 +54,7 @@ namespace DevExpress.XtraEditors
             Text = caption ?? string.Empty;
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MinimizeBox = MaximizeBox = ShowIcon = ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
+            StartPosition = FormStartPosition.CenterScreen;
 
             int left = c_Margin;
             Icon systemIcon = IconOf(icon);

@@ -15,8 +15,12 @@ namespace EvvoMex.Tests
             TempDirectory.Open("Tests", 2);
             string first = TempDirectory.NewShortFileName(".pdf");
             File.WriteAllText(first, "left behind");
+            // Two numbers to choose from, one of them taken: every new name is the other one.
             string second = TempDirectory.NewShortFileName(".pdf");
-            Assert.NotEqual(first, second);
+            for (int i = 0; i < 5; i++)
+            {
+                Assert.NotEqual(first, TempDirectory.NewShortFileName(".pdf"));
+            }
             Assert.Equal(Path.GetDirectoryName(first), Path.GetDirectoryName(second));
             Assert.Equal(".pdf", Path.GetExtension(second));
 

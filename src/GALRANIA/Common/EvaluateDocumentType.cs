@@ -47,8 +47,8 @@ namespace GALRANIA.Common
         #region Methods
         /// <summary>
         /// Rebuilds the popup menu from the options, grouped by Menu and SubMenu. Index field
-        /// items are captioned with the job's field names; those past the job's fields are left
-        /// out.
+        /// items are captioned with the job's field names, as UpdateShow gives them; those past
+        /// the job's fields are left out.
         /// </summary>
         internal void UpdateMenu(PopupMenu popupMenu, ItemClickEventHandler itemClick, List<string> indexFieldNames)
         {
@@ -81,7 +81,10 @@ namespace GALRANIA.Common
                     addItem = subItem.AddItem;
                 }
 
-                BarButtonItem item = new BarButtonItem(popupMenu.Manager, ShowText(option)) { Tag = option };
+                BarButtonItem item = new BarButtonItem(popupMenu.Manager, (0 <= option.Id) ? option.ShowValue : option.Text)
+                {
+                    Tag = option
+                };
                 item.ItemClick += itemClick;
                 addItem(item);
             }
@@ -145,15 +148,6 @@ namespace GALRANIA.Common
                 position = end + 1;
             }
             return result.Append(normalized.Substring(position)).ToString();
-        }
-
-        /// <summary>
-        /// What the menu shows for an option and what a click inserts: the field name for index
-        /// fields, the tag for the others.
-        /// </summary>
-        internal static string ShowText(EvaluateOption option)
-        {
-            return string.IsNullOrEmpty(option.ShowValue) ? option.Tag : option.ShowValue;
         }
         #endregion
     }

@@ -17,7 +17,8 @@ namespace GALRANIA.Common
             EvaluateOption option = item.Tag as EvaluateOption;
             if (null != option)
             {
-                textEdit.SelectedText = EvaluateDocumentType.ShowText(option);
+                // Index fields read as the job's field names, as Localize gives them.
+                textEdit.SelectedText = string.IsNullOrEmpty(option.ShowValue) ? option.Tag : option.ShowValue;
                 textEdit.Focus();
             }
         }
