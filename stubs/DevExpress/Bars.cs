@@ -35,7 +35,6 @@ namespace DevExpress.XtraBars
     {
         private BarItemLink m_HighlightedLink;
 
-        public BarManager() { }
         public BarManager(IContainer container) { container?.Add(this); }
 
         public Control Form { get; set; }
@@ -84,7 +83,6 @@ namespace DevExpress.XtraBars
 
     public class BarButtonItem : BarItem
     {
-        public BarButtonItem() { }
         public BarButtonItem(BarManager manager, string caption) : base(manager, caption) { }
     }
 
@@ -93,7 +91,6 @@ namespace DevExpress.XtraBars
     {
         private readonly List<BarItemLink> m_ItemLinks = new List<BarItemLink>();
 
-        public BarSubItem() { }
         public BarSubItem(BarManager manager, string caption) : base(manager, caption) { }
 
         public IReadOnlyList<BarItemLink> ItemLinks => m_ItemLinks;
@@ -172,7 +169,6 @@ namespace DevExpress.XtraBars
         private readonly List<BarItemLink> m_ItemLinks = new List<BarItemLink>();
         private ContextMenuStrip m_Strip;
 
-        public PopupMenu() { }
         public PopupMenu(IContainer container) { container?.Add(this); }
 
         /// <summary>Receives the menu's highlighting.</summary>

@@ -35,7 +35,6 @@ namespace DevExpress.Utils
         private Color m_ForeColor;
         private Color m_BackColor;
 
-        public AppearanceObject() : this(null) { }
         internal AppearanceObject(Control owner) { m_Owner = owner; }
 
         public AppearanceOptions Options { get; } = new AppearanceOptions();
@@ -43,14 +42,14 @@ namespace DevExpress.Utils
         public Color ForeColor
         {
             get => m_ForeColor;
-            set { m_ForeColor = value; if (m_Owner != null) m_Owner.ForeColor = value; }
+            set { m_ForeColor = value; m_Owner.ForeColor = value; }
         }
 
         /// <summary>Color.Transparent needs an owner that supports it, such as a PictureEdit.</summary>
         public Color BackColor
         {
             get => m_BackColor;
-            set { m_BackColor = value; if (m_Owner != null) m_Owner.BackColor = value; }
+            set { m_BackColor = value; m_Owner.BackColor = value; }
         }
     }
 
