@@ -48,40 +48,39 @@ namespace EvvoMex.Tests
         [Fact]
         public void OkRefusesEachMissingFieldAndAcceptsACompleteForm()
         {
-            var missing = new List<Tuple<Action<SetupDialog>, string>>
+            // Each field is emptied or made invalid, refused by OK, then filled with a new value.
+            var fields = new List<Tuple<Action<SetupDialog>, string, Action<SetupDialog>>>
             {
-                Tuple.Create<Action<SetupDialog>, string>(d => d.ClientNumber = " ", "Please enter a Client number."),
-                Tuple.Create<Action<SetupDialog>, string>(d => d.UserName = "", "Please enter a User name."),
-                Tuple.Create<Action<SetupDialog>, string>(d => d.Password = "", "Please enter a Password."),
-                Tuple.Create<Action<SetupDialog>, string>(d => d.Language = "", "Please enter a two letter language code."),
-                Tuple.Create<Action<SetupDialog>, string>(d => d.SapServer = "", "Please enter a SAP server."),
-                Tuple.Create<Action<SetupDialog>, string>(d => d.DocumentClass = "", "Please enter a Document class."),
-                Tuple.Create<Action<SetupDialog>, string>(d => d.RepositoryId = "", "Please enter a ArchiveLink Repositor ID."),
-                Tuple.Create<Action<SetupDialog>, string>(d => d.LateBarcode = "Invoice", "Please enter select a index field for Barcode."),
-                Tuple.Create<Action<SetupDialog>, string>(d => d.DocumentType = "<Nope>", "Please enter a Workflow document type."),
+                Tuple.Create<Action<SetupDialog>, string, Action<SetupDialog>>(d => d.ClientNumber = " ", "Please enter a Client number.", d => d.ClientNumber = "801"),
+                Tuple.Create<Action<SetupDialog>, string, Action<SetupDialog>>(d => d.UserName = "", "Please enter a User name.", d => d.UserName = "clerk"),
+                Tuple.Create<Action<SetupDialog>, string, Action<SetupDialog>>(d => d.Password = "", "Please enter a Password.", d => d.Password = "hidden"),
+                Tuple.Create<Action<SetupDialog>, string, Action<SetupDialog>>(d => d.Language = "", "Please enter a two letter language code.", d => d.Language = "DE"),
+                Tuple.Create<Action<SetupDialog>, string, Action<SetupDialog>>(d => d.SapServer = "", "Please enter a SAP server.", d => d.SapServer = "sapserver"),
+                Tuple.Create<Action<SetupDialog>, string, Action<SetupDialog>>(d => d.DocumentClass = "", "Please enter a Document class.", d => d.DocumentClass = "TIF"),
+                Tuple.Create<Action<SetupDialog>, string, Action<SetupDialog>>(d => d.RepositoryId = "", "Please enter a ArchiveLink Repositor ID.", d => d.RepositoryId = "B2"),
+                Tuple.Create<Action<SetupDialog>, string, Action<SetupDialog>>(d => d.LateBarcode = "Invoice", "Please enter select a index field for Barcode.", d => d.LateBarcode = "Vendor"),
+                Tuple.Create<Action<SetupDialog>, string, Action<SetupDialog>>(d => d.DocumentType = "<Nope>", "Please enter a Workflow document type.", d => d.DocumentType = "WF-<DocumentNumber>"),
             };
-            foreach (var field in missing)
+            var steps = new List<Action<Form>>();
+            var openAfterRefusal = new List<bool>();
+            string caption = null;
+            foreach (var field in fields)
             {
-                using (SetupDialog dialog = OpenSetupDialog())
-                {
-                    field.Item1(dialog);
-                    Shown.Clear();
-                    AnswerMessageBoxes(DialogResult.OK, () => dialog.AcceptButton.PerformClick());
-                    Assert.Equal(new[] { field.Item2 }, Shown);
-                    Assert.Equal(DialogResult.None, dialog.DialogResult);
-                    dialog.Close();
-                }
+                steps.Add(f => { field.Item1((SetupDialog)f); f.AcceptButton.PerformClick(); });
+                steps.Add(f => { openAfterRefusal.Add(f is SetupDialog && f.Visible); field.Item3((SetupDialog)f); });
             }
+            steps.Add(f => { caption = f.Text; f.AcceptButton.PerformClick(); });
 
-            using (SetupDialog dialog = OpenSetupDialog())
-            {
-                Shown.Clear();
-                AnswerMessageBoxes(DialogResult.OK, () => dialog.AcceptButton.PerformClick());
-                Assert.Empty(Shown);
-                Assert.Equal(DialogResult.OK, dialog.DialogResult);
-                Assert.EndsWith(" - Demonstration mode", dialog.Text);
-                dialog.Close();
-            }
+            SapSettings settings = Settings(ArchivingScenario.LateBarcode);
+            AnswerMessageBoxes(DialogResult.OK, () => settings.Setup(ExportConnector.StringId,
+                new IExporter[] { new Converter() }, Job, new Dictionary<string, string>(), new License()), steps.ToArray());
+
+            Assert.Equal(fields.Select(f => f.Item2), Shown);
+            Assert.Equal(Enumerable.Repeat(true, fields.Count), openAfterRefusal);
+            Assert.EndsWith(" - Demonstration mode", caption);
+            Assert.Equal(new[] { "801", "clerk", "hidden", "DE", "sapserver", "TIF", "B2", "Vendor", "WF-<DocumentNumber>" },
+                new[] { settings.ClientNumber, settings.UserName, settings.Password, settings.Language, settings.SapServer,
+                        settings.DocumentClass, settings.RepositoryId, settings.LateBarcode, settings.DocumentType });
         }
 
         [Fact]

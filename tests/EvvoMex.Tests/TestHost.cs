@@ -193,18 +193,27 @@ namespace EvvoMex.Tests
         internal readonly List<string> Shown = new List<string>();
 
         /// <summary>
-        /// Runs the action; each message box it shows is closed with the answer given.
+        /// Runs the action; each message box it shows is closed with the answer given. While no
+        /// box is open, each tick posts the next step to the open form, such as a modal dialog, so
+        /// that a message box the step shows is answered too.
         /// </summary>
-        internal void AnswerMessageBoxes(DialogResult answer, Action action)
+        internal void AnswerMessageBoxes(DialogResult answer, Action action, params Action<Form>[] steps)
         {
+            Queue<Action<Form>> next = new Queue<Action<Form>>(steps);
             using (Timer timer = new Timer { Interval = 50 })
             {
                 timer.Tick += (s, e) =>
                 {
-                    foreach (XtraMessageBoxForm box in Application.OpenForms.OfType<XtraMessageBoxForm>().ToList())
+                    List<XtraMessageBoxForm> boxes = Application.OpenForms.OfType<XtraMessageBoxForm>().ToList();
+                    foreach (XtraMessageBoxForm box in boxes)
                     {
                         Shown.Add(box.MessageText);
                         box.DialogResult = answer;
+                    }
+                    Form form = Application.OpenForms.Cast<Form>().LastOrDefault();
+                    if (boxes.Count == 0 && next.Count > 0 && form != null)
+                    {
+                        form.BeginInvoke(next.Dequeue(), form);
                     }
                 };
                 timer.Start();

@@ -398,10 +398,9 @@ namespace EvvoMex.Dialog
         {
             using (new WaitCursor(this))
             {
-                // DialogResult is set first so that passing every check closes the dialog. The
-                // catch resets it to None to keep the dialog open. Checks run from the connection
-                // tab onward, so the first missing field found is the one the user is shown.
-                DialogResult = DialogResult.OK;
+                // DialogResult is set last, once every check has passed, so that a refused field
+                // keeps the dialog open. Checks run from the connection tab onward, so the first
+                // missing field found is the one the user is shown.
                 try
                 {
                     CheckConnectionSettings();
@@ -449,7 +448,6 @@ namespace EvvoMex.Dialog
                 }
                 catch (Exception ex)
                 {
-                    DialogResult = DialogResult.None;
                     XtraMessageBox.Show(ex.Message, "Missing information", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
@@ -461,6 +459,7 @@ namespace EvvoMex.Dialog
                         String.Format("Logging is enabled.\r\n\r\nThe communication information will be saved in:\r\n{0}\r\n\r\nThis option should only be used temporarily during testing.\r\n\r\nDo you want to continue?", SapSettings.LogDirectory),
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                 }
+                DialogResult = DialogResult.OK;
             }
         }
 
