@@ -212,6 +212,7 @@ namespace EvvoMex
         CheckExternalBarcode = dialog.CheckExternalBarcode;
         DocumentType = dialog.DocumentType;
       }
+      dialog.Dispose();
     }
     #endregion
   }

@@ -48,7 +48,8 @@ namespace EvvoMex.Tests
         [Fact]
         public void OkRefusesEachMissingFieldAndAcceptsACompleteForm()
         {
-            // Each field is emptied or made invalid, refused by OK, then filled with a new value.
+            // Each field is emptied or made invalid, refused by OK, then filled with a new value;
+            // logging, declined at its warning, keeps the dialog open too.
             var fields = new List<Tuple<Action<SetupDialog>, string, Action<SetupDialog>>>
             {
                 Tuple.Create<Action<SetupDialog>, string, Action<SetupDialog>>(d => d.ClientNumber = " ", "Please enter a Client number.", d => d.ClientNumber = "801"),
@@ -60,24 +61,27 @@ namespace EvvoMex.Tests
                 Tuple.Create<Action<SetupDialog>, string, Action<SetupDialog>>(d => d.RepositoryId = "", "Please enter a ArchiveLink Repositor ID.", d => d.RepositoryId = "B2"),
                 Tuple.Create<Action<SetupDialog>, string, Action<SetupDialog>>(d => d.LateBarcode = "Invoice", "Please enter select a index field for Barcode.", d => d.LateBarcode = "Vendor"),
                 Tuple.Create<Action<SetupDialog>, string, Action<SetupDialog>>(d => d.DocumentType = "<Nope>", "Please enter a Workflow document type.", d => d.DocumentType = "WF-<DocumentNumber>"),
+                Tuple.Create<Action<SetupDialog>, string, Action<SetupDialog>>(d => d.Log = true, "Logging is enabled.", d => d.Log = false),
             };
             var steps = new List<Action<Form>>();
             var openAfterRefusal = new List<bool>();
             string caption = null;
+            Form dialog = null;
             foreach (var field in fields)
             {
                 steps.Add(f => { field.Item1((SetupDialog)f); f.AcceptButton.PerformClick(); });
                 steps.Add(f => { openAfterRefusal.Add(f is SetupDialog && f.Visible); field.Item3((SetupDialog)f); });
             }
-            steps.Add(f => { caption = f.Text; f.AcceptButton.PerformClick(); });
+            steps.Add(f => { caption = f.Text; dialog = f; f.AcceptButton.PerformClick(); });
 
             SapSettings settings = Settings(ArchivingScenario.LateBarcode);
-            AnswerMessageBoxes(DialogResult.OK, () => settings.Setup(ExportConnector.StringId,
+            AnswerMessageBoxes(DialogResult.No, () => settings.Setup(ExportConnector.StringId,
                 new IExporter[] { new Converter() }, Job, new Dictionary<string, string>(), new License()), steps.ToArray());
 
-            Assert.Equal(fields.Select(f => f.Item2), Shown);
+            Assert.Equal(fields.Select(f => f.Item2), Shown.Select(s => s.Split('\r')[0]));
             Assert.Equal(Enumerable.Repeat(true, fields.Count), openAfterRefusal);
             Assert.EndsWith(" - Demonstration mode", caption);
+            Assert.True(dialog.IsDisposed);
             Assert.Equal(new[] { "801", "clerk", "hidden", "DE", "sapserver", "TIF", "B2", "Vendor", "WF-<DocumentNumber>" },
                 new[] { settings.ClientNumber, settings.UserName, settings.Password, settings.Language, settings.SapServer,
                         settings.DocumentClass, settings.RepositoryId, settings.LateBarcode, settings.DocumentType });

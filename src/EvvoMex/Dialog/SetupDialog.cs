@@ -384,6 +384,7 @@ namespace EvvoMex.Dialog
                             ActivationCode = ExportConnectorSettings.Instance.ActivationCode
                         };
                         activationDialog.ShowDialog();
+                        activationDialog.Dispose();
                     }
                 }
             }
@@ -451,13 +452,13 @@ namespace EvvoMex.Dialog
                     XtraMessageBox.Show(ex.Message, "Missing information", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                // The logging warning has only an OK button, so the dialog closes with OK whatever
-                // the user reads.
+                // The logging warning asks whether to go on; any answer but Yes keeps the dialog open.
                 if (Log)
                 {
-                    XtraMessageBox.Show(
+                    if (XtraMessageBox.Show(
                         String.Format("Logging is enabled.\r\n\r\nThe communication information will be saved in:\r\n{0}\r\n\r\nThis option should only be used temporarily during testing.\r\n\r\nDo you want to continue?", SapSettings.LogDirectory),
-                        Text, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
+                        Text, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1) != DialogResult.Yes)
+                        return;
                 }
                 DialogResult = DialogResult.OK;
             }
