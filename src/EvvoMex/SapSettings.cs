@@ -125,11 +125,10 @@ namespace EvvoMex
     /// </summary>
     internal static SapSettings Deserialize(string stringId, Stream input)
     {
-      SapSettings settings = new SapSettings(stringId, input);
-      return settings;
+      return new SapSettings(stringId, input);
     }
 
-    internal void Serialize(string StringId, Stream output)
+    internal void Serialize(string stringId, Stream output)
     {
       using (Serializer writer = new Serializer(output))
       {

@@ -58,10 +58,10 @@ namespace EvvoMex.Sap
       // Every option, including the last, is enclosed in '|' separators.
       OPTION_STRING += "|";
 
-      int Ret = this.m_SapSys.SetGlobalOptions(OPTION_STRING);
+      int retCode = this.m_SapSys.SetGlobalOptions(OPTION_STRING);
 
       // Negative return codes signal failure; zero and positive values are accepted.
-      if (0 > Ret)
+      if (0 > retCode)
       {
         string retMsg = this.m_SapSys.GetLastErrorMsg();
         throw new Exception("KGSActivatorL licensing/logging options failed:\r\n" + retMsg);

@@ -257,7 +257,7 @@ namespace GALRANIA.Common
 
         internal Font ReadFont()
         {
-            return new Font(ReadString(), ReadSingle(), (System.Drawing.FontStyle)ReadInt32());
+            return new Font(ReadString(), ReadSingle(), (FontStyle)ReadInt32());
         }
 
         internal byte[] ReadArrayByte()
